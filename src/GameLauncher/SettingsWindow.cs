@@ -18,7 +18,7 @@ namespace GameLauncher
             try
             {
                 InitializeComponent();
-                // Apply theme from image/aldelix/config.ini before loading content
+                // Apply theme from the launcher's image/Autopatch/config.ini before loading content
                 ApplyThemeFromConfig();
                 // LoadResolutions must run before LoadSettings, which looks up the saved value in
                 // the resolutions list and indexes its first entry.
@@ -39,7 +39,7 @@ namespace GameLauncher
             try
             {
                 string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-                string iniDir = Path.Combine(baseDir, "image", "aldelix");
+                string iniDir = Path.Combine(baseDir, "image", "Autopatch");
                 Directory.CreateDirectory(iniDir);
                 string iniPath = Path.Combine(iniDir, "config.ini");
                 if (!File.Exists(iniPath))
@@ -253,12 +253,12 @@ namespace GameLauncher
                     // Default: windowed mode, 1024x720 resolution
                     isWindowedMode = true;
                     WindowedModeCheckBox.IsChecked = true;
-                    selectedResolutionIndex = 22;
                     // Called after LoadResolutions, so the list holds at least one entry; if no
-                    // row carries value 22 the first row is selected while selectedResolutionIndex
-                    // stays 22.
+                    // row carries value 22 the first row is selected, and the value kept is the
+                    // selected row's.
                     var defaultIndex = resolutions.FindIndex(r => r.value == 22);
                     ResolutionComboBox.SelectedIndex = defaultIndex >= 0 ? defaultIndex : 0;
+                    selectedResolutionIndex = resolutions[ResolutionComboBox.SelectedIndex].value;
                     return;
                 }
 
