@@ -201,7 +201,7 @@ namespace GameLauncher
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine("ApplyThemeFromConfig error: " + ex.Message);
+                MessageBox.Show("Theme config error: " + ex.Message, "Error");
             }
         }
 
@@ -344,7 +344,7 @@ namespace GameLauncher
             using (var client = new HttpClient())
             {
                 string patchListContent = await client.GetStringAsync(PatchListUrl);
-                var patches = ParsePatchList(patchListContent);
+                var patches = new SortedDictionary<int, string>(ParsePatchList(patchListContent));
                 foreach (var patch in patches)
                 {
                     if (patch.Key > currentPatch)
@@ -389,8 +389,8 @@ namespace GameLauncher
         {
             using (var client = new HttpClient())
             using (var response = await client.GetAsync(PatchFileUrlBase + patchFileName, HttpCompletionOption.ResponseHeadersRead))
-            using (var stream = await response.Content.ReadAsStreamAsync())
-            using (var fileStream = File.Create(patchFileName))
+            using (var stream = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync())
+            using (var fileStream = File.Create(Path.GetFileName(patchFileName)))
             {
                 var buffer = new byte[8192];
                 long totalBytes = response.Content.Headers.ContentLength ?? -1;
@@ -420,8 +420,8 @@ namespace GameLauncher
         {
             try
             {
-                ZipFile.ExtractToDirectory(patchFileName, ".", true);
-                File.Delete(patchFileName);
+                ZipFile.ExtractToDirectory(Path.GetFileName(patchFileName), ".", true);
+                File.Delete(Path.GetFileName(patchFileName));
             }
             catch (Exception ex)
             {

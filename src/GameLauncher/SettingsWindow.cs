@@ -109,9 +109,9 @@ namespace GameLauncher
             }
             catch (Exception ex)
             {
-                // Theme errors, such as an unparsable colour string, are only logged; resources
-                // set before the error keep their new values.
-                System.Diagnostics.Debug.WriteLine("ApplyThemeFromConfig (Settings) error: " + ex.Message);
+                // Theme errors, such as an unparsable colour string, are shown; resources set
+                // before the error keep their new values.
+                MessageBox.Show($"Error applying theme: {ex.Message}", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
