@@ -10,7 +10,7 @@ namespace GameLauncher
     public partial class SettingsWindow : Window
     {
         private List<(int value, int width, int height)> resolutions = new List<(int value, int width, int height)>();
-        private int selectedResolutionIndex = 0;
+        private int selectedResolutionValue = 0;
         private bool isWindowedMode;
 
         public SettingsWindow()
@@ -178,19 +178,19 @@ namespace GameLauncher
             {
                 // This and the options file resolve against the current working directory, while
                 // the theme file uses the application base directory; the two can differ.
-                var pathListFile = Path.Combine(Directory.GetCurrentDirectory(), "PrintScreenList.txt");
-                if (!File.Exists(pathListFile))
+                var resolutionListFile = Path.Combine(Directory.GetCurrentDirectory(), "PrintScreenList.txt");
+                if (!File.Exists(resolutionListFile))
                 {
                     // Default 1024x720 resolution
                     resolutions.Add((22, 1024, 720));
                     ResolutionComboBox.Items.Add($"1024x720");
                     ResolutionComboBox.SelectedIndex = 0;
                     // 22 is the value stored for 1024x720 in every fallback below.
-                    selectedResolutionIndex = 22;
+                    selectedResolutionValue = 22;
                     return;
                 }
 
-                var lines = File.ReadAllLines(pathListFile);
+                var lines = File.ReadAllLines(resolutionListFile);
                 resolutions.Clear();
                 ResolutionComboBox.Items.Clear();
 
@@ -199,7 +199,7 @@ namespace GameLauncher
                     resolutions.Add((22, 1024, 720));
                     ResolutionComboBox.Items.Add($"1024x720");
                     ResolutionComboBox.SelectedIndex = 0;
-                    selectedResolutionIndex = 22;
+                    selectedResolutionValue = 22;
                     return;
                 }
 
@@ -221,12 +221,12 @@ namespace GameLauncher
                     resolutions.Add((22, 1024, 720));
                     ResolutionComboBox.Items.Add($"1024x720");
                     ResolutionComboBox.SelectedIndex = 0;
-                    selectedResolutionIndex = 22;
+                    selectedResolutionValue = 22;
                 }
                 else
                 {
                     ResolutionComboBox.SelectedIndex = 0;
-                    selectedResolutionIndex = resolutions[0].value;
+                    selectedResolutionValue = resolutions[0].value;
                 }
             }
             catch (Exception ex)
@@ -239,7 +239,7 @@ namespace GameLauncher
                 resolutions.Add((22, 1024, 720));
                 ResolutionComboBox.Items.Add($"1024x720");
                 ResolutionComboBox.SelectedIndex = 0;
-                selectedResolutionIndex = 22;
+                selectedResolutionValue = 22;
             }
         }
 
@@ -258,7 +258,7 @@ namespace GameLauncher
                     // selected row's.
                     var defaultIndex = resolutions.FindIndex(r => r.value == 22);
                     ResolutionComboBox.SelectedIndex = defaultIndex >= 0 ? defaultIndex : 0;
-                    selectedResolutionIndex = resolutions[ResolutionComboBox.SelectedIndex].value;
+                    selectedResolutionValue = resolutions[ResolutionComboBox.SelectedIndex].value;
                     return;
                 }
 
@@ -267,15 +267,15 @@ namespace GameLauncher
                 // stored resolution value; anything shorter or non-numeric falls back to the
                 // defaults.
                 if (lines.Length >= 2 && int.TryParse(lines[0], out int modeFlag) &&
-                    int.TryParse(lines[1], out int resolutionIndex))
+                    int.TryParse(lines[1], out int resolutionValue))
                 {
                     isWindowedMode = modeFlag == 1;
                     WindowedModeCheckBox.IsChecked = isWindowedMode;
                     // Set before the lookup so that a matching row keeps this number; the branches
                     // below overwrite it only when no row matches.
-                    selectedResolutionIndex = resolutionIndex;
+                    selectedResolutionValue = resolutionValue;
 
-                    var resolution = resolutions.Find(r => r.value == resolutionIndex);
+                    var resolution = resolutions.Find(r => r.value == resolutionValue);
                     // Find returns default (0,0,0) when no entry has this value, so a stored value
                     // with no matching row lands here and falls back to the first entry. A real
                     // row of (0,0,0) would be treated as missing too.
@@ -291,13 +291,13 @@ namespace GameLauncher
                         else
                         {
                             ResolutionComboBox.SelectedIndex = 0;
-                            selectedResolutionIndex = resolutions[0].value;
+                            selectedResolutionValue = resolutions[0].value;
                         }
                     }
                     else
                     {
                         ResolutionComboBox.SelectedIndex = 0;
-                        selectedResolutionIndex = resolutions[0].value;
+                        selectedResolutionValue = resolutions[0].value;
                     }
                 }
                 else
@@ -309,7 +309,7 @@ namespace GameLauncher
                     // resolutions is never empty here because LoadResolutions always leaves at
                     // least the 1024x720 entry, so indexing [0] holds even when the file is
                     // unreadable.
-                    selectedResolutionIndex = resolutions[0].value;
+                    selectedResolutionValue = resolutions[0].value;
                 }
             }
             catch (Exception ex)
@@ -318,7 +318,7 @@ namespace GameLauncher
                 isWindowedMode = true;
                 WindowedModeCheckBox.IsChecked = true;
                 ResolutionComboBox.SelectedIndex = 0;
-                selectedResolutionIndex = resolutions[0].value;
+                selectedResolutionValue = resolutions[0].value;
             }
         }
 
@@ -331,7 +331,7 @@ namespace GameLauncher
                 File.WriteAllLines(optFile, new[]
                 {
                     isWindowedMode ? "1" : "0",
-                    selectedResolutionIndex.ToString()
+                    selectedResolutionValue.ToString()
                 });
                 
                 MessageBox.Show("Settings saved successfully!", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -368,7 +368,7 @@ namespace GameLauncher
                 // The combo items are added in the same order as the resolutions list, so the
                 // combo index doubles as the list index; the saved number is the row's value, not
                 // its position.
-                selectedResolutionIndex = resolutions[ResolutionComboBox.SelectedIndex].value;
+                selectedResolutionValue = resolutions[ResolutionComboBox.SelectedIndex].value;
             }
         }
 
