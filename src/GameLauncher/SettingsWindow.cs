@@ -144,7 +144,7 @@ namespace GameLauncher
             }
 
             // A blank value counts as absent and yields the fallback.
-            return ((string key, string fallback = null) => dict.TryGetValue(key, out var v) && !string.IsNullOrWhiteSpace(v) ? v : fallback, dict);
+            return ((string key, string fallback) => dict.TryGetValue(key, out var v) && !string.IsNullOrWhiteSpace(v) ? v : fallback, dict);
         }
 
         // Darken a hex color by a factor 0..1 (0 = no change, 1 = fully black)
@@ -157,7 +157,7 @@ namespace GameLauncher
                 if (string.IsNullOrWhiteSpace(hex)) return hex;
                 // Accepts any form ColorConverter parses, such as #RRGGBB or a named colour; on a
                 // parse failure the input is returned as given.
-                var col = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(hex)!;
+                var col = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(hex);
                 var darker = System.Windows.Media.Color.FromArgb(col.A,
                     (byte)Math.Max(0, Math.Min(255, col.R * (1 - factor))),
                     (byte)Math.Max(0, Math.Min(255, col.G * (1 - factor))),
@@ -183,7 +183,7 @@ namespace GameLauncher
                 {
                     // Default 1024x720 resolution
                     resolutions.Add((22, 1024, 720));
-                    ResolutionComboBox.Items.Add($"1024x720");
+                    ResolutionComboBox.Items.Add("1024x720");
                     ResolutionComboBox.SelectedIndex = 0;
                     // 22 is the value stored for 1024x720 in every fallback below.
                     selectedResolutionValue = 22;
@@ -197,7 +197,7 @@ namespace GameLauncher
                 if (lines.Length == 0)
                 {
                     resolutions.Add((22, 1024, 720));
-                    ResolutionComboBox.Items.Add($"1024x720");
+                    ResolutionComboBox.Items.Add("1024x720");
                     ResolutionComboBox.SelectedIndex = 0;
                     selectedResolutionValue = 22;
                     return;
@@ -219,7 +219,7 @@ namespace GameLauncher
                 if (resolutions.Count == 0)
                 {
                     resolutions.Add((22, 1024, 720));
-                    ResolutionComboBox.Items.Add($"1024x720");
+                    ResolutionComboBox.Items.Add("1024x720");
                     ResolutionComboBox.SelectedIndex = 0;
                     selectedResolutionValue = 22;
                 }
@@ -237,7 +237,7 @@ namespace GameLauncher
                 resolutions.Clear();
                 ResolutionComboBox.Items.Clear();
                 resolutions.Add((22, 1024, 720));
-                ResolutionComboBox.Items.Add($"1024x720");
+                ResolutionComboBox.Items.Add("1024x720");
                 ResolutionComboBox.SelectedIndex = 0;
                 selectedResolutionValue = 22;
             }
@@ -388,13 +388,13 @@ namespace GameLauncher
             if (string.IsNullOrWhiteSpace(hex)) return;
             // Only keys already defined in the window resources are replaced; unknown keys are
             // ignored, and a bad colour string throws to the caller.
-            if (this.Resources.Contains(key)) this.Resources[key] = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(hex)!;
+            if (this.Resources.Contains(key)) this.Resources[key] = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(hex);
         }
 
         private void SetBrushResource(string key, string hex)
         {
             if (string.IsNullOrWhiteSpace(hex)) return;
-            if (this.Resources.Contains(key)) this.Resources[key] = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(hex)!);
+            if (this.Resources.Contains(key)) this.Resources[key] = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(hex));
         }
     }
 }
