@@ -16,8 +16,8 @@ namespace GameLauncher
     public partial class MainWindow : Window
     {
         private const string ServerUrl = "http://203.0.113.10/mxpatch/";
-        private const string PatchListUrl = "http://203.0.113.10/mxpatch/mxpatchlist.txt";
-        private const string PatchFileUrlBase = "http://203.0.113.10/mxpatch/file/";
+        private const string PatchListUrl = ServerUrl + "mxpatchlist.txt";
+        private const string PatchFileUrlBase = ServerUrl + "file/";
         private const string LocalPatchFile = "mxpatch.txt";
         private const string GameExecutable = "MHClient-Connect.exe";
 
